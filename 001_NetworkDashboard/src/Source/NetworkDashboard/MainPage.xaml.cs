@@ -301,7 +301,7 @@ namespace NetworkDashboard
             MenuItem menuItem = ((MenuItem)sender);
             string Title = ((MenuItem)sender).Tag.ToString();
             ShellTile ExiststingTile = ShellTile.ActiveTiles.FirstOrDefault(x =>
-                x.NavigationUri.ToString().Contains("Action=" + Title));
+                x.NavigationUri.ToString().Contains("Action=" + (Title == CarrierTile ? "Mobile Data" : Title)));
 
             if (ExiststingTile == null)
             {
@@ -475,7 +475,7 @@ namespace NetworkDashboard
             MenuItem menuItem = ((MenuItem)sender);
             string Title = ((MenuItem)sender).Tag.ToString();
             ShellTile ExiststingTile = ShellTile.ActiveTiles.FirstOrDefault(x =>
-                x.NavigationUri.ToString().Contains("Action=" + Title));
+                x.NavigationUri.ToString().Contains("Action=" + (Title == CarrierTile ? "Mobile Data" : Title)));
 
             if (ExiststingTile != null)
             {
