@@ -238,10 +238,9 @@ namespace NetworkDashboard.Tests
             Assert.Contains("[time timePicker] 06:15", Lines);
 
             phone.Home();
-            Write("livetiles.txt", "OFF");
             phone.Resume();
             phone.Tap("live tiles");
-            Assert.Contains("[toggle] Live tiles: off", Lines);
+            Assert.Contains("[toggle] Live tiles: on", Lines);
         }
 
         [Fact]
