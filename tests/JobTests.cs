@@ -141,16 +141,7 @@ namespace NetworkDashboard.Tests
         [Fact]
         public void NetworkTileStyle_IsForTheFullVersion()
         {
-            Launch();
-            Settings("network tiles");
-            phone.Tap("Peek");
-            Assert.Null(Read("livetiletype.txt"));
-            phone.Tap("Buy the full version to change the tile style.");
-            Assert.Equal("Marketplace: nothing can be bought here", phone.Task);
-
-            phone.Home();
-            phone.FullVersion = true;
-            phone.Open(0);
+            TrialThenFullVersion("network tiles", "Peek", "livetiletype.txt");
             phone.Hold("Mobile Data", "pin to start");
             Settings("live tiles");
             phone.Tap("Live tiles");
@@ -161,19 +152,25 @@ namespace NetworkDashboard.Tests
             Assert.Equal("/Images/tile-mobile-peek-on.png", Image("Mobile Data"));
         }
 
-        [Fact]
-        public void OtherTileStyle_IsForTheFullVersion()
+        // on the trial a style is not saved and the notice opens the marketplace; then the full version is launched
+        private void TrialThenFullVersion(string pivot, string style, string file)
         {
             Launch();
-            Settings("other tiles");
-            phone.Tap("Full");
-            Assert.Null(Read("othertiletype.txt"));
+            Settings(pivot);
+            phone.Tap(style);
+            Assert.Null(Read(file));
             phone.Tap("Buy the full version to change the tile style.");
             Assert.Equal("Marketplace: nothing can be bought here", phone.Task);
 
             phone.Home();
             phone.FullVersion = true;
             phone.Open(0);
+        }
+
+        [Fact]
+        public void OtherTileStyle_IsForTheFullVersion()
+        {
+            TrialThenFullVersion("other tiles", "Full", "othertiletype.txt");
             phone.Hold("Bluetooth", "pin to start");
             Settings("other tiles");
             phone.Tap("Full");
