@@ -117,12 +117,17 @@ namespace System.Windows.Controls
             Items.Add(child);
         }
 
+        internal IEnumerable<object> Source
+        {
+            get { return (ItemsSource ?? Items).Cast<object>(); }
+        }
+
         // the items as the phone shows them: each made from ItemTemplate when it is shown or touched
         internal IEnumerable<KeyValuePair<object, object>> Realised
         {
             get
             {
-                return (ItemsSource ?? Items).Cast<object>().Select(item => new KeyValuePair<object, object>(item,
+                return Source.Select(item => new KeyValuePair<object, object>(item,
                     ItemTemplate == null ? new TextBlock { Text = item.ToString() } : ItemTemplate.LoadContent(item)));
             }
         }
@@ -147,8 +152,8 @@ namespace System.Windows.Controls
 
         public int SelectedIndex
         {
-            get { return (ItemsSource ?? Items).Cast<object>().ToList().IndexOf(selectedItem); }
-            set { SelectedItem = value < 0 ? null : (ItemsSource ?? Items).Cast<object>().ElementAt(value); }
+            get { return Source.ToList().IndexOf(selectedItem); }
+            set { SelectedItem = value < 0 ? null : Source.ElementAt(value); }
         }
     }
 }
