@@ -46,10 +46,16 @@ namespace NetworkDashboard.Tests
             return Tile(action).Data.BackgroundImage.OriginalString;
         }
 
+        // the dashboard's list item of that title
+        protected object Item(string title)
+        {
+            return ((ListBox)phone.Page.FindName("tilelist")).ItemsSource.Cast<object>()
+                .Single(tile => (string)tile.GetType().GetProperty("Title").GetValue(tile) == title);
+        }
+
         protected bool Pinned(string title)
         {
-            object item = ((ListBox)phone.Page.FindName("tilelist")).ItemsSource.Cast<object>()
-                .Single(tile => (string)tile.GetType().GetProperty("Title").GetValue(tile) == title);
+            object item = Item(title);
             return (bool)item.GetType().GetProperty("Pinned").GetValue(item);
         }
 

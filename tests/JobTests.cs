@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Microsoft.Phone.Scheduler;
 using Xunit;
@@ -34,8 +36,11 @@ namespace NetworkDashboard.Tests
         public void LiveStatus_FollowsTheRadiosAndRefreshesOnComingBack()
         {
             Launch();
+            List<string> changed = new List<string>();
+            ((INotifyPropertyChanged)Item("Wi-Fi")).PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             phone.SetWiFi(false);
             Assert.Contains("- [image /Images/wifi-off.png] | Wi-Fi | OFF | You're using{0}Wi-Fi{0}of an unknown network. OFF", Lines);
+            Assert.Contains("DisplayNotification", changed);
             Assert.Contains("Available", Lines);
 
             phone.SetData(false);

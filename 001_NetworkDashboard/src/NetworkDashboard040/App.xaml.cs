@@ -306,7 +306,7 @@ namespace NetworkDashboard
                 {
                     using (StreamWriter loginWriter = new StreamWriter(rawStream))
                     {
-                        NetworkDashboard.App.optLiveTiles = false;
+                        NetworkDashboard.App.optBackgroundTask = (state == "ON");
                         loginWriter.WriteLine(state);
                         loginWriter.Close();
                     }

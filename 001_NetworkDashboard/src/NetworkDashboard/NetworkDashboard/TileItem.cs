@@ -43,6 +43,7 @@ namespace NetworkDashboard
                     _DisplayNotification = true;
                 }
                 NotifyPropertyChanged("Notification"); 
+                NotifyPropertyChanged("DisplayNotification");
             }
         }
 
