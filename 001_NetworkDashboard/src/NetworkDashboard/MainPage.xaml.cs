@@ -151,17 +151,17 @@ namespace NetworkDashboard
             ApplicationBar.IsVisible = true;
             ApplicationBar.IsMenuEnabled = false;
 
-            ApplicationBarIconButton appBarButton = new ApplicationBarIconButton();
-            appBarButton.IconUri = new Uri("/Images/info.png", UriKind.Relative);
-            appBarButton.Text = AppResources.About;
-            appBarButton.Click += new EventHandler(button1_Click);
-            ApplicationBar.Buttons.Add(appBarButton);
+            ApplicationBarIconButton aboutButton = new ApplicationBarIconButton();
+            aboutButton.IconUri = new Uri("/Images/info.png", UriKind.Relative);
+            aboutButton.Text = AppResources.About;
+            aboutButton.Click += new EventHandler(aboutButton_Click);
+            ApplicationBar.Buttons.Add(aboutButton);
 
-            ApplicationBarIconButton appBarButton2 = new ApplicationBarIconButton();
-            appBarButton2.IconUri = new Uri("/Images/appbar.feature.settings.rest.png", UriKind.Relative);
-            appBarButton2.Text = AppResources.Settings;
-            appBarButton2.Click += new EventHandler(button2_Click);
-            ApplicationBar.Buttons.Add(appBarButton2);
+            ApplicationBarIconButton settingsButton = new ApplicationBarIconButton();
+            settingsButton.IconUri = new Uri("/Images/appbar.feature.settings.rest.png", UriKind.Relative);
+            settingsButton.Text = AppResources.Settings;
+            settingsButton.Click += new EventHandler(settingsButton_Click);
+            ApplicationBar.Buttons.Add(settingsButton);
 
             // Reset main Tile
             ShellTile MainTile = ShellTile.ActiveTiles.First();
@@ -299,11 +299,11 @@ namespace NetworkDashboard
         private void PinToStart(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = ((MenuItem)sender);
-            string Title = ((MenuItem)sender).Tag.ToString();
-            ShellTile ExiststingTile = ShellTile.ActiveTiles.FirstOrDefault(x =>
+            string Title = menuItem.Tag.ToString();
+            ShellTile ExistingTile = ShellTile.ActiveTiles.FirstOrDefault(x =>
                 x.NavigationUri.ToString().Contains("Action=" + (Title == CarrierTile ? "Mobile Data" : Title)));
 
-            if (ExiststingTile == null)
+            if (ExistingTile == null)
             {
                 StandardTileData NewTileData = new StandardTileData();
                 NewTileData.Count = 0;
@@ -391,7 +391,7 @@ namespace NetworkDashboard
                 }
 
                 // Other Tiles
-                if (Title == @AppResources.Bluetooth)
+                if (Title == AppResources.Bluetooth)
                 {
                     ContentImage = intBluetoothImage;
                     NewTileData.BackgroundImage = new Uri(ContentImage, UriKind.Relative);
@@ -455,10 +455,10 @@ namespace NetworkDashboard
                 BluetoothTile.Update(NewTileData);
             }
 
-            ShellTile AiplaneModeTile = ShellTile.ActiveTiles.FirstOrDefault(x =>
+            ShellTile AirplaneModeTile = ShellTile.ActiveTiles.FirstOrDefault(x =>
                 x.NavigationUri.ToString().Contains("Action=Airplane Mode"));
 
-            if (AiplaneModeTile != null)
+            if (AirplaneModeTile != null)
             {
                 StandardTileData NewTileData = new StandardTileData();
                 NewTileData.BackgroundImage = new Uri(intAirplaneModeImage, UriKind.Relative);
@@ -466,32 +466,32 @@ namespace NetworkDashboard
                 NewTileData.BackContent = AppResources.TileAirplaneMessage;
                 NewTileData.BackTitle = string.Empty;
                 NewTileData.Count = 0;
-                AiplaneModeTile.Update(NewTileData);
+                AirplaneModeTile.Update(NewTileData);
             }
         }
 
         private void UnpinFromStart(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = ((MenuItem)sender);
-            string Title = ((MenuItem)sender).Tag.ToString();
-            ShellTile ExiststingTile = ShellTile.ActiveTiles.FirstOrDefault(x =>
+            string Title = menuItem.Tag.ToString();
+            ShellTile ExistingTile = ShellTile.ActiveTiles.FirstOrDefault(x =>
                 x.NavigationUri.ToString().Contains("Action=" + (Title == CarrierTile ? "Mobile Data" : Title)));
 
-            if (ExiststingTile != null)
+            if (ExistingTile != null)
             {
-                ExiststingTile.Delete();
+                ExistingTile.Delete();
                 TileItem tile = tileItems.Where(t => t.Title == Title).FirstOrDefault();
                 if (tile != null) tile.Pinned = false;
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void settingsButton_Click(object sender, EventArgs e)
         {
             ApplicationBar.IsVisible = false;
             NavigationService.Navigate(new Uri("/OptionsPivot.xaml", UriKind.Relative));
         }       
 
-        private void button1_Click(object sender, EventArgs e)
+        private void aboutButton_Click(object sender, EventArgs e)
         {
             ApplicationBar.IsVisible = false;
             NavigationService.Navigate(new Uri("/About.xaml?tab=Main", UriKind.Relative));
@@ -580,25 +580,25 @@ namespace NetworkDashboard
             TileItem tileItem = (TileItem)tilelist.SelectedItem;
             if (tileItem != null)
             {
-                if (tileItem.Title == @AppResources.WiFi)
+                if (tileItem.Title == AppResources.WiFi)
                 {
                     ConnectionSettingsTask connectionSettingsTask = new ConnectionSettingsTask();
                     connectionSettingsTask.ConnectionSettingsType = ConnectionSettingsType.WiFi;
                     connectionSettingsTask.Show();
                 }
-                if (tileItem.Title == @CarrierTile)
+                if (tileItem.Title == CarrierTile)
                 {
                     ConnectionSettingsTask connectionSettingsTask = new ConnectionSettingsTask();
                     connectionSettingsTask.ConnectionSettingsType = ConnectionSettingsType.Cellular;
                     connectionSettingsTask.Show();
                 }
-                if (tileItem.Title == @AppResources.AirplaneMode)
+                if (tileItem.Title == AppResources.AirplaneMode)
                 {
                     ConnectionSettingsTask connectionSettingsTask = new ConnectionSettingsTask();
                     connectionSettingsTask.ConnectionSettingsType = ConnectionSettingsType.AirplaneMode;
                     connectionSettingsTask.Show();
                 }
-                if (tileItem.Title == @AppResources.Bluetooth)
+                if (tileItem.Title == AppResources.Bluetooth)
                 {
                     ConnectionSettingsTask connectionSettingsTask = new ConnectionSettingsTask();
                     connectionSettingsTask.ConnectionSettingsType = ConnectionSettingsType.Bluetooth;
