@@ -85,22 +85,22 @@ namespace NetworkDashboard
                 if (!DeviceNetworkInformation.IsCellularDataEnabled)
                 {
                     // Create a reminder
-                    Reminder wiFiReminder = new Reminder("DataReminder");
+                    Reminder dataReminder = new Reminder("DataReminder");
 
                     // Set the properties of the reminder
-                    wiFiReminder.Title = AppResources.EnableData;
-                    wiFiReminder.Content = AppResources.DataReminder;
+                    dataReminder.Title = AppResources.EnableData;
+                    dataReminder.Content = AppResources.DataReminder;
                     DateTime time = DateTime.Today.AddHours(NetworkDashboard.App.optDataReminderTime.Hour).AddMinutes(NetworkDashboard.App.optDataReminderTime.Minute);
                     if (time <= DateTime.Now)
                     {
                         time = time.AddDays(1);
                     }
-                    wiFiReminder.BeginTime = time;
-                    wiFiReminder.ExpirationTime = time;
-                    wiFiReminder.NavigationUri = new Uri("/MainPage.xaml?Action=Mobile Data", UriKind.Relative);
+                    dataReminder.BeginTime = time;
+                    dataReminder.ExpirationTime = time;
+                    dataReminder.NavigationUri = new Uri("/MainPage.xaml?Action=Mobile Data", UriKind.Relative);
 
                     // Add the reminder to the ScheduledActionService
-                    ScheduledActionService.Add(wiFiReminder);
+                    ScheduledActionService.Add(dataReminder);
                 }
             }
         }
@@ -304,11 +304,11 @@ namespace NetworkDashboard
                 // Create or overwrite existing file
                 using (IsolatedStorageFileStream rawStream = new IsolatedStorageFileStream("background.txt", FileMode.Create, FileAccess.Write, isf))
                 {
-                    using (StreamWriter loginWriter = new StreamWriter(rawStream))
+                    using (StreamWriter writer = new StreamWriter(rawStream))
                     {
                         NetworkDashboard.App.optBackgroundTask = (state == "ON");
-                        loginWriter.WriteLine(state);
-                        loginWriter.Close();
+                        writer.WriteLine(state);
+                        writer.Close();
                     }
                 }
             }
