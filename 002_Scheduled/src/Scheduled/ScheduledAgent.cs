@@ -137,8 +137,8 @@ namespace NetworkDashboardScheduled
             }
 
             // bluetooth
-            ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("Action=Bluetooth"));
-            if (tile != null)
+            ShellTile bluetooth_tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("Action=Bluetooth"));
+            if (bluetooth_tile != null)
             {
                 StandardTileData tileData = new StandardTileData
                 {
@@ -149,12 +149,12 @@ namespace NetworkDashboardScheduled
                     Count = 0,
                 };
 
-                tile.Update(tileData);
+                bluetooth_tile.Update(tileData);
             }
 
             // airplane mode
-            ShellTile tile2 = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("Action=Airplane Mode"));
-            if (tile2 != null)
+            ShellTile airplane_tile = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains("Action=Airplane Mode"));
+            if (airplane_tile != null)
             {
                 StandardTileData tileData = new StandardTileData
                 {
@@ -165,7 +165,7 @@ namespace NetworkDashboardScheduled
                     Count = 0,
                 };
 
-                tile2.Update(tileData);
+                airplane_tile.Update(tileData);
             }
         }
 
@@ -213,11 +213,11 @@ namespace NetworkDashboardScheduled
                 }
 
                 // update Wi-Fi tile
-                ShellTile tile =
+                ShellTile wifi_tile =
                     ShellTile.ActiveTiles.FirstOrDefault(
                         x => x.NavigationUri.ToString().Contains("Action=Wi-Fi"));
 
-                if (tile != null)
+                if (wifi_tile != null)
                 {
                     StandardTileData tileData = new StandardTileData
                     {
@@ -228,15 +228,15 @@ namespace NetworkDashboardScheduled
                         Count = 0,
                     };
 
-                    tile.Update(tileData);
+                    wifi_tile.Update(tileData);
                 }
                 
                 // update mobile data tile
-                ShellTile tile2 =
+                ShellTile mobile_tile =
                     ShellTile.ActiveTiles.FirstOrDefault(
                         x => x.NavigationUri.ToString().Contains("Action=Mobile Data"));
 
-                if (tile2 != null)
+                if (mobile_tile != null)
                 {
                     StandardTileData tileData = new StandardTileData
                     {
@@ -247,7 +247,7 @@ namespace NetworkDashboardScheduled
                         Count = 0
                     };
 
-                    tile2.Update(tileData);
+                    mobile_tile.Update(tileData);
                 }
             }
         }
